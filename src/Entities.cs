@@ -71,7 +71,7 @@ namespace GDPRTool
         {
             DB.CloseDatabaseConnection();
             DB.LogAuditAction(Global.AppTitle + " - Enforcing Policy...");
-            if (Environment.UserInteractive) DB.LogAuditAction("Policy is being enforced by " + DB.CurrentName + " [" + DB.CurrentUsername + "]");
+            if (Global.Interactive) DB.LogAuditAction("Policy is being enforced by " + DB.CurrentName + " [" + DB.CurrentUsername + "]");
             else DB.LogAuditAction("Policy is being enforced unattended by " + DB.CurrentName + " [" + DB.CurrentUsername + "]");
 
             EnforceResult FinalEnforceResult = new EnforceResult();

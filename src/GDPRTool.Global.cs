@@ -73,6 +73,12 @@ namespace GDPRTool
         public static bool TalsaTixConfigured = false;
 
         /// <summary>
+        /// Whether someone can see the window. Under Mono UserInteractive is always false, so a
+        /// display (DISPLAY set) counts as interactive too.
+        /// </summary>
+        public static bool Interactive => Environment.UserInteractive || !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY"));
+
+        /// <summary>
         /// Clearing the cached set makes the Entities getter build a new one, so the policy is
         /// applied to freshly loaded entities. Success means the call returned exactly 0.
         /// </summary>

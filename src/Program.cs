@@ -21,7 +21,7 @@ namespace GDPRTool
 
             // With no interactive user the form is never shown, and only the retention policy is
             // applied.
-            if (Environment.UserInteractive)
+            if (Global.Interactive)
             {
                 try
                 {
