@@ -70,7 +70,6 @@ namespace GDPRTool
             this.clbProperties.Name = "clbProperties";
             this.clbProperties.Size = new System.Drawing.Size(357, 334);
             this.clbProperties.TabIndex = 3;
-            this.clbProperties.ItemCheck += new System.Windows.Forms.ItemCheckEventHandler(this.clbProperties_ItemCheck);
             // 
             // btnOK
             // 

@@ -21,6 +21,8 @@ namespace GDPRTool
             {
                 clbProperties.Items.Add(myP.DisplayName, myP.ShouldErase);
             }
+            // Attached once the list is filled, since adding a ticked item raises ItemCheck.
+            clbProperties.ItemCheck += new ItemCheckEventHandler(clbProperties_ItemCheck);
         }
 
         private void clbProperties_ItemCheck(object sender, ItemCheckEventArgs e)
