@@ -29,7 +29,8 @@ class TSql
                     kinds[c] = decl.Contains("int") || decl.Contains("bit") ? Kind.Int : decl.Contains("date") ? Kind.Date
                         : decl.Contains("bin") || decl.Contains("image") || decl.Contains("blob") ? Kind.Bin : Kind.Str;
                 else if (values.Any(v => v is byte[])) kinds[c] = Kind.Bin;
-                else if (values.All(v => v is string s && IsDate(s)) && (decl.Length == 0 || decl.Contains("date"))) kinds[c] = Kind.Date;
+                // An expression has no declared type; SQLite then names the value's type ("TEXT").
+                else if (values.All(v => v is string s && IsDate(s)) && (decl.Length == 0 || Declared[c] == "TEXT" || decl.Contains("date"))) kinds[c] = Kind.Date;
                 else if (values.Any(v => v is string)) kinds[c] = Kind.Str;
                 else if (values.Any(v => v is double)) kinds[c] = Kind.Float;
                 else kinds[c] = values.All(v => (long)v >= int.MinValue && (long)v <= int.MaxValue) ? Kind.Int : Kind.BigInt;
