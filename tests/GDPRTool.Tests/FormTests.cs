@@ -68,8 +68,7 @@ namespace GDPRTool.Tests
                 Find<TextBox>(Form, "txtName").Text = "viss";
                 Find<Button>(Form, "btnSearch").PerformClick();
                 ListBox People = Find<ListBox>(Form, "lstPeople");
-                Assert.Equal(1, People.Items.Count);
-                Found = (Instance)People.Items[0];
+                Found = (Instance)Assert.Single(People.Items);
             }
             Assert.Equal(30, Found.EntityId);
             Assert.Equal("Visser, Vera", Found.DisplayName);
