@@ -14,7 +14,7 @@ namespace GDPRTool
             InitializeComponent();
             TheEntity = nEntity;
             this.Text = TheEntity.DisplayName + " Erasure Policy";
-            nudRetention.Value = Math.Min(Math.Max(TheEntity.ErasurePolicy, 0), (int)nudRetention.Maximum);
+            nudRetention.Value = TheEntity.ErasurePolicy;
             SortedProperties = new List<EntityProperty>(TheEntity.Properties);
             SortedProperties.Sort(EntityProperty.SortByDisplayName);
             foreach (EntityProperty myP in SortedProperties)

@@ -8,7 +8,7 @@ using Microsoft.Data.Sqlite;
 
 class TSql
 {
-    public enum Kind { Int, BigInt, Float, Date, Str, Bin }
+    public enum Kind { Int, Date, Str, Bin }
 
     public class Result
     {
@@ -31,9 +31,7 @@ class TSql
                 else if (values.Any(v => v is byte[])) kinds[c] = Kind.Bin;
                 // An expression has no declared type; SQLite then names the value's type ("TEXT").
                 else if (values.All(v => v is string s && IsDate(s)) && (decl.Length == 0 || Declared[c] == "TEXT" || decl.Contains("date"))) kinds[c] = Kind.Date;
-                else if (values.Any(v => v is string)) kinds[c] = Kind.Str;
-                else if (values.Any(v => v is double)) kinds[c] = Kind.Float;
-                else kinds[c] = values.All(v => (long)v >= int.MinValue && (long)v <= int.MaxValue) ? Kind.Int : Kind.BigInt;
+                else kinds[c] = values.Any(v => v is string) ? Kind.Str : Kind.Int;
             }
             return kinds;
         }
@@ -89,7 +87,7 @@ class TSql
         {
             using var cmd = Conn.CreateCommand();
             cmd.CommandText = "SELECT Body FROM StandInProcedures WHERE Name = @Name COLLATE NOCASE";
-            cmd.Parameters.AddWithValue("@Name", Regex.Replace(name, @"^(\[?dbo\]?\.)", "", I).Trim('[', ']'));
+            cmd.Parameters.AddWithValue("@Name", name);
             return cmd.ExecuteScalar() as string;
         }
     }

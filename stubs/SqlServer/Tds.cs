@@ -250,8 +250,6 @@ class TdsConnection
                 switch (kinds[c])
                 {
                     case TSql.Kind.Int: t.U8(0x26).U8(4); break;
-                    case TSql.Kind.BigInt: t.U8(0x26).U8(8); break;
-                    case TSql.Kind.Float: t.U8(0x6D).U8(8); break;
                     case TSql.Kind.Date: t.U8(0x6F).U8(8); break;
                     case TSql.Kind.Bin: t.U8(0xA5).U16(0xFFFF); break;
                     default: t.U8(0xE7).U16(0xFFFF).Raw(Collation); break;
@@ -284,8 +282,6 @@ class TdsConnection
         switch (kind)
         {
             case TSql.Kind.Int: t.U8(4).U32(Convert.ToInt32(v)); break;
-            case TSql.Kind.BigInt: t.U8(8).U64((ulong)Convert.ToInt64(v)); break;
-            case TSql.Kind.Float: t.U8(8).Raw(BitConverter.GetBytes(Convert.ToDouble(v))); break;
             case TSql.Kind.Date:
                 var d = TSql.ToDate(v);
                 t.U8(8).U32((d.Date - new DateTime(1900, 1, 1)).Days).U32((long)Math.Round(d.TimeOfDay.TotalMilliseconds * 0.3));
@@ -322,34 +318,11 @@ class Reader
         int type = U8();
         switch (type)
         {
-            case 0x26: case 0x68: case 0x6D: case 0x6E: case 0x6F: case 0x24:
+            case 0x26: case 0x6F:
                 {
                     U8();
                     int len = U8();
                     return len == 0 ? null : Fixed(type, Bytes(len));
-                }
-            case 0x30: case 0x32: return (long)U8();
-            case 0x34: return (long)BitConverter.ToInt16(Bytes(2));
-            case 0x38: return (long)BitConverter.ToInt32(Bytes(4));
-            case 0x7F: return BitConverter.ToInt64(Bytes(8));
-            case 0x3E: return BitConverter.ToDouble(Bytes(8));
-            case 0x3D: return Fixed(0x6F, Bytes(8));
-            case 0x6A: case 0x6C:
-                {
-                    U8(); U8();
-                    int scale = U8(), len = U8();
-                    if (len == 0) return null;
-                    bool positive = U8() == 1;
-                    var m = new System.Numerics.BigInteger(Bytes(len - 1), isUnsigned: true);
-                    double d = (double)m / Math.Pow(10, scale);
-                    return positive ? d : -d;
-                }
-            case 0x28:
-                {
-                    int len = U8();
-                    if (len == 0) return null;
-                    var b = Bytes(3);
-                    return TSql.Text(new DateTime(1, 1, 1).AddDays(b[0] | b[1] << 8 | b[2] << 16));
                 }
             case 0xA5: case 0xAD: case 0xA7: case 0xAF: case 0xE7: case 0xEF:
                 {
@@ -363,14 +336,11 @@ class Reader
                     if (!text) return data;
                     return type == 0xE7 || type == 0xEF ? Encoding.Unicode.GetString(data) : Encoding.Latin1.GetString(data);
                 }
-            case 0x22: case 0x23: case 0x63:
+            case 0x22:
                 {
                     U32();
-                    if (type != 0x22) Bytes(5);
                     long len = U32();
-                    if (len == 0xFFFFFFFF) return null;
-                    var data = Bytes(len);
-                    return type == 0x22 ? data : type == 0x63 ? Encoding.Unicode.GetString(data) : Encoding.Latin1.GetString(data);
+                    return len == 0xFFFFFFFF ? null : Bytes(len);
                 }
         }
         throw new NotSupportedException("TDS type 0x" + type.ToString("X2") + " is not supported by the stand-in");
@@ -378,14 +348,7 @@ class Reader
 
     static object Fixed(int type, byte[] b)
     {
-        switch (type)
-        {
-            case 0x26: return b.Length == 1 ? b[0] : b.Length == 2 ? BitConverter.ToInt16(b) : b.Length == 4 ? BitConverter.ToInt32(b) : BitConverter.ToInt64(b);
-            case 0x68: return b[0] != 0 ? 1L : 0L;
-            case 0x6D: return b.Length == 4 ? BitConverter.ToSingle(b) : BitConverter.ToDouble(b);
-            case 0x6E: return (b.Length == 4 ? BitConverter.ToInt32(b) : ((long)BitConverter.ToInt32(b, 0) << 32 | BitConverter.ToUInt32(b, 4))) / 10000.0;
-            case 0x24: return new Guid(b).ToString();
-        }
+        if (type == 0x26) return b.Length == 1 ? b[0] : b.Length == 2 ? BitConverter.ToInt16(b) : b.Length == 4 ? BitConverter.ToInt32(b) : BitConverter.ToInt64(b);
         var day = new DateTime(1900, 1, 1);
         if (b.Length == 4) return TSql.Text(day.AddDays(BitConverter.ToUInt16(b, 0)).AddMinutes(BitConverter.ToUInt16(b, 2)));
         return TSql.Text(day.AddDays(BitConverter.ToInt32(b, 0)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(b, 4) / 0.3)));
