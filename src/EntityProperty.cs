@@ -87,9 +87,9 @@ namespace GDPRTool
                         _ShouldErase = null;
                     }
                 }
-                // If the lookup threw, _ShouldErase was reset to null just above, so this line
-                // throws InvalidOperationException to the caller instead of returning a default.
-                return _ShouldErase.Value;
+                // If the lookup threw, _ShouldErase was reset to null just above, so the default
+                // is returned for now and the next read tries the lookup again.
+                return _ShouldErase ?? _DefaultShouldErase;
             }
             set
             {
@@ -210,9 +210,10 @@ namespace GDPRTool
                                     cmd.CommandText = "UPDATE " + TableName + " SET " + FieldName + "=@EraseValue FROM (SELECT EntityId FROM GDPR_Audit WHERE COALESCE(TableName, '') = @TableName AND DATEDIFF(d, ArchiveDate, GetDate()) >= @ErasurePolicy) Archives WHERE " + Entity.EntityKeyField[TableName] + " = EntityId" +
                                         " AND ((" + FieldName + " IS NULL AND @EraseValue IS NOT NULL) OR (" + FieldName + " IS NOT NULL AND @EraseValue IS NULL) OR (" + FieldName + " IS NOT NULL AND @EraseValue IS NOT NULL AND " + FieldName + " <> @EraseValue))";
                                 }
-                                // The SqlParameter given to the constructor is added itself, so
-                                // its name must be @EraseValue for the SQL above to bind.
-                                cmd.Parameters.Add(ParameterType).Value = EraseValue;
+                                // A copy of the SqlParameter given to the constructor is added, so
+                                // the property can be enforced again; its name must be @EraseValue
+                                // for the SQL above to bind.
+                                cmd.Parameters.Add((SqlParameter)((ICloneable)ParameterType).Clone()).Value = EraseValue;
                                 // DATALENGTH is not involved here. DATEDIFF(d, ...) counts day
                                 // boundaries crossed, so with a policy of 30, a record archived 30
                                 // calendar days ago qualifies.
@@ -431,8 +432,8 @@ namespace GDPRTool
                             if (TableName.IsStudents())
                             {
                                 // Sums the sizes of every template source for the student. UNION
-                                // removes duplicate rows, so two sources with the same byte count
-                                // are counted only once.
+                                // ALL keeps every row, so two sources with the same byte count are
+                                // both counted.
                                 cmd.CommandText = "SELECT COALESCE(SUM(COALESCE(ByteCount, 0)), 0) FROM (SELECT CASE WHEN FPrintSG IS NULL THEN 0 ELSE DATALENGTH(FPrintSG) END " +
                                     "+ CASE WHEN FPrintNT IS NULL THEN 0 ELSE DATALENGTH(FPrintNT) END " +
                                     "+ CASE WHEN FPrintWW1 IS NULL THEN 0 ELSE DATALENGTH(FPrintWW1) END " +
@@ -440,16 +441,16 @@ namespace GDPRTool
                                     "+ CASE WHEN FPrintWW3 IS NULL THEN 0 ELSE DATALENGTH(FPrintWW3) END " +
                                     "+ CASE WHEN FPrintWW IS NULL THEN 0 ELSE DATALENGTH(FPrintWW) END AS ByteCount " +
                                     "FROM Students WHERE StudentId=@PersonId" +
-                                    " UNION SELECT CASE WHEN FPrintVF IS NULL THEN 0 ELSE DATALENGTH(FPrintVF) END + CASE WHEN FPrintFC IS NULL THEN 0 ELSE DATALENGTH(FPrintFC) END AS ByteCount FROM StudentTemplates WHERE StudentId=@PersonId" +
-                                    " UNION SELECT SUM(CASE WHEN Template IS NULL THEN 0 ELSE DATALENGTH(Template) END) AS ByteCount FROM BiometricTemplates WHERE PersonId=@PersonId AND PersonType=@PersonType) StudentBiometrics";
+                                    " UNION ALL SELECT CASE WHEN FPrintVF IS NULL THEN 0 ELSE DATALENGTH(FPrintVF) END + CASE WHEN FPrintFC IS NULL THEN 0 ELSE DATALENGTH(FPrintFC) END AS ByteCount FROM StudentTemplates WHERE StudentId=@PersonId" +
+                                    " UNION ALL SELECT SUM(CASE WHEN Template IS NULL THEN 0 ELSE DATALENGTH(Template) END) AS ByteCount FROM BiometricTemplates WHERE PersonId=@PersonId AND PersonType=@PersonType) StudentBiometrics";
                                 cmd.Parameters.Add("@PersonType", SqlDbType.Char, 1).Value = "S";
                             }
                             else if (TableName.IsStaff())
                             {
                                 cmd.CommandText = "SELECT COALESCE(SUM(COALESCE(ByteCount, 0)), 0) FROM (SELECT CASE WHEN FPrintSG IS NULL THEN 0 ELSE DATALENGTH(FPrintSG) END " +
                                     "+ CASE WHEN FPrintNT IS NULL THEN 0 ELSE DATALENGTH(FPrintNT) END AS ByteCount " +
-                                    "FROM LR_Staff WHERE StaffId=@PersonId UNION SELECT CASE WHEN FPrintVF IS NULL THEN 0 ELSE DATALENGTH(FPrintVF) END + CASE WHEN FPrintFC IS NULL THEN 0 ELSE DATALENGTH(FPrintFC) END AS ByteCount FROM StaffTemplates WHERE StaffId=@PersonId" +
-                                    " UNION SELECT SUM(DATALENGTH(Template)) AS ByteCount FROM BiometricTemplates WHERE PersonId=@PersonId AND PersonType=@PersonType) StaffBiometrics";
+                                    "FROM LR_Staff WHERE StaffId=@PersonId UNION ALL SELECT CASE WHEN FPrintVF IS NULL THEN 0 ELSE DATALENGTH(FPrintVF) END + CASE WHEN FPrintFC IS NULL THEN 0 ELSE DATALENGTH(FPrintFC) END AS ByteCount FROM StaffTemplates WHERE StaffId=@PersonId" +
+                                    " UNION ALL SELECT SUM(DATALENGTH(Template)) AS ByteCount FROM BiometricTemplates WHERE PersonId=@PersonId AND PersonType=@PersonType) StaffBiometrics";
                                 cmd.Parameters.Add("@PersonType", SqlDbType.Char, 1).Value = "T";
                             }
                             else if (TableName.IsVisitors())

@@ -286,7 +286,7 @@ namespace GDPRTool
             GC.Collect();
             if (ResizedPhoto != null)
             {
-                R = "<img src=\"data:image/png;base64," + Convert.ToBase64String(ResizedPhoto) + "\" />";
+                R = "<img src=\"data:image/jpeg;base64," + Convert.ToBase64String(ResizedPhoto) + "\" />";
             } else
             {
                 // The original length is reported, e.g. "2048 byte(s) - INVALID IMAGE FORMAT".

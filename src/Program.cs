@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Reflection;
 using System.Windows.Forms;
 
@@ -38,15 +39,22 @@ namespace GDPRTool
             {
                 try
                 {
-                    // The policy runs only when the connection test passes. Exceptions in this
-                    // path are not shown, because no window can be displayed.
+                    // The policy runs only when the connection test passes. A failure in this
+                    // path goes to the event log and the exit code, because no window can be
+                    // displayed.
                     if (Global.TestConnection())
                     {
                         Global.EnforcePolicy();
                     }
-                } catch (Exception)
+                    else
+                    {
+                        DB.LogEventLog(Global.LastError, EventLogEntryType.Error, 1002);
+                        Environment.ExitCode = 1;
+                    }
+                } catch (Exception ex)
                 {
-
+                    DB.LogEventLog(ex.Message, EventLogEntryType.Error, 1002);
+                    Environment.ExitCode = 1;
                 }
             }
         }

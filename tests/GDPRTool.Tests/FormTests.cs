@@ -80,7 +80,7 @@ namespace GDPRTool.Tests
             Assert.Contains("Governors meeting", Visits);
             Assert.Contains("05/03/2026 at 14:30", Visits);
             Assert.Contains("<td class=\"TblColHdr\">Visit Date</td><td>05/03/2026</td>", Visits);
-            Assert.StartsWith("<img src=\"data:image/png;base64,", Held.Find(P => P.DisplayName == "Photograph").Value);
+            Assert.StartsWith("<img src=\"data:image/jpeg;base64,", Held.Find(P => P.DisplayName == "Photograph").Value);
         }
 
         [Fact]

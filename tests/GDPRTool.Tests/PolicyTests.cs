@@ -125,6 +125,11 @@ namespace GDPRTool.Tests
             Global.EnforcePolicy();
             Assert.Null(Field("Students", "StudentId", 10, "Gender"));
             Assert.Equal("F", Field("Students", "StudentId", 11, "Gender"));
+
+            // The same loaded policy enforced again erases what has come due since.
+            StandIn.Exec("UPDATE GDPR_Audit SET ArchiveDate = @p0 WHERE EntityId = 11", DateTime.Now.AddDays(-30));
+            Global.Entities.EnforcePolicy();
+            Assert.Null(Field("Students", "StudentId", 11, "Gender"));
         }
 
         [Fact]
