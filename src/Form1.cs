@@ -59,7 +59,7 @@ namespace GDPRTool
             this.Text = Global.AppTitle;
         }
 
-        private void button1_Click(object sender, EventArgs e)     // Save a new Policy
+        private void btnSave_Click(object sender, EventArgs e)     // Save a new Policy
         {
             this.Text = Global.AppTitle + " - " + "Saving Policy...";
             this.Cursor = Cursors.WaitCursor;
