@@ -104,23 +104,20 @@ namespace GDPRTool
                 List<KeyValuePair<string, List<KeyValuePair<string, string>>>> Tables2Setup = new List<KeyValuePair<string, List<KeyValuePair<string, string>>>>();
 
                 // Policy stored on a per entity (person type) basis
-                List<KeyValuePair<string, string>> EntityPolicyColumns = null;
-                EntityPolicyColumns = new List<KeyValuePair<string, string>>();
+                List<KeyValuePair<string, string>> EntityPolicyColumns = new List<KeyValuePair<string, string>>();
                 EntityPolicyColumns.Add(new KeyValuePair<string, string>("TableName", "[nvarchar](50)"));
                 EntityPolicyColumns.Add(new KeyValuePair<string, string>("ErasurePolicy", "[int]"));
                 Tables2Setup.Add(new KeyValuePair<string, List<KeyValuePair<string, string>>>(EntityPolicyTable, EntityPolicyColumns));
 
                 // Policy stored on a per column (data field) basis
-                List<KeyValuePair<string, string>> FieldPolicyColumns = null; ;
-                FieldPolicyColumns = new List<KeyValuePair<string, string>>();
+                List<KeyValuePair<string, string>> FieldPolicyColumns = new List<KeyValuePair<string, string>>();
                 FieldPolicyColumns.Add(new KeyValuePair<string, string>("TableName", "[nvarchar](50)"));
                 FieldPolicyColumns.Add(new KeyValuePair<string, string>("FieldName", "[nvarchar](50)"));
                 FieldPolicyColumns.Add(new KeyValuePair<string, string>("ShouldErase", "[bit]"));
                 Tables2Setup.Add(new KeyValuePair<string, List<KeyValuePair<string, string>>>(PropertyPolicyTable, FieldPolicyColumns));
 
                 // Track all the records we have erased for audit purposes
-                List<KeyValuePair<string, string>> AuditColumns = null;
-                AuditColumns = new List<KeyValuePair<string, string>>();
+                List<KeyValuePair<string, string>> AuditColumns = new List<KeyValuePair<string, string>>();
                 AuditColumns.Add(new KeyValuePair<string, string>("TableName", "[nvarchar](50)"));
                 AuditColumns.Add(new KeyValuePair<string, string>("EntityId", "[int]"));
                 AuditColumns.Add(new KeyValuePair<string, string>("ArchiveDate", "[datetime]"));
@@ -128,8 +125,7 @@ namespace GDPRTool
 
 
                 // Free text log of the actions taken, for audit purposes
-                List<KeyValuePair<string, string>> AuditLogColumns = null;
-                AuditLogColumns = new List<KeyValuePair<string, string>>();
+                List<KeyValuePair<string, string>> AuditLogColumns = new List<KeyValuePair<string, string>>();
                 AuditLogColumns.Add(new KeyValuePair<string, string>("AuditDate", "[datetime]"));
                 AuditLogColumns.Add(new KeyValuePair<string, string>("AuditNotes", "[nvarchar](1000)"));
                 Tables2Setup.Add(new KeyValuePair<string, List<KeyValuePair<string, string>>>(AuditLogTable, AuditLogColumns));
@@ -174,7 +170,7 @@ namespace GDPRTool
                     // name; all other columns come from the definitions added below.
                     Cmd.CommandText = "CREATE TABLE [dbo].[" + SafeTableName
                         + "]([Id] [int] IDENTITY(1,1) NOT NULL CONSTRAINT [PK_" + SafeTableName + "] PRIMARY KEY)";
-                    if (DBConnection.State != ConnectionState.Open && DBConnection.State != ConnectionState.Open)
+                    if (DBConnection.State != ConnectionState.Open)
                         DBConnection.Open();
                     Cmd.ExecuteNonQuery();
                     // Records the new table so later TableExists calls skip the database round
@@ -202,7 +198,7 @@ namespace GDPRTool
                         // The type text is inserted as given, and each added column is nullable so
                         // it can be added to a table that already holds rows.
                         Cmd.CommandText = "ALTER TABLE [dbo].[" + TableName.Replace("]", "]]") + "] ADD [" + ColumnDef.Key.Replace("]", "]]") + "] " + ColumnDef.Value + " NULL";
-                        if (DBConnection.State != ConnectionState.Open && DBConnection.State != ConnectionState.Open)
+                        if (DBConnection.State != ConnectionState.Open)
                             DBConnection.Open();
                         Cmd.ExecuteNonQuery();
                         // The cache key is the table and column name pair, matching the key
@@ -240,7 +236,7 @@ namespace GDPRTool
                         DBConnection.Open();
 
                     Object TableCount = Cmd.ExecuteScalar();
-                    if (TableCount != null || TableCount == DBNull.Value)
+                    if (TableCount != null)
                     {
                         // Only a count of exactly 1 counts as found; 0, or more than one match
                         // across schemas, is cached as not found.
@@ -282,7 +278,7 @@ namespace GDPRTool
                         DBConnection.Open();
 
                     Object ColumnCount = Cmd.ExecuteScalar();
-                    if (ColumnCount != null || ColumnCount == DBNull.Value)
+                    if (ColumnCount != null)
                     {
                         // A count other than 1 is cached as missing, which makes SetupTable try to
                         // add the column.
